@@ -213,13 +213,13 @@ namespace TransparentFont
                 y = e.GetPosition(this.canvas1).Y;
                 ii = x - downPosX;
                 jj = y - downPosY;
+                ((FrameworkElement)sender).SetValue(Canvas.LeftProperty, (leftPos + ii));
+                ((FrameworkElement)sender).SetValue(Canvas.TopProperty, (topPos + jj));
                 if (WaterMarkType != 2)
                 {
                     _iLeft = (double)((Rectangle)sender).GetValue(Canvas.LeftProperty);
                     _iTop = (double)((Rectangle)sender).GetValue(Canvas.TopProperty);
                 }
-                ((FrameworkElement)sender).SetValue(Canvas.LeftProperty, (leftPos + ii));
-                ((FrameworkElement)sender).SetValue(Canvas.TopProperty, (topPos + jj));
                 _iMoveLeft = (double)((FrameworkElement)sender).GetValue(Canvas.LeftProperty);
                 _iMoveTop = (double)((FrameworkElement)sender).GetValue(Canvas.TopProperty);
             }
@@ -511,7 +511,7 @@ namespace TransparentFont
             {
                 string[] strFile = myIsoStore.GetFileNames();
 
-                System.IO.IsolatedStorage.IsolatedStorageFileStream myIsoStream = new IsolatedStorageFileStream("Data.txt", System.IO.FileMode.Open, myIsoStore);
+                System.IO.IsolatedStorage.IsolatedStorageFileStream myIsoStream = new IsolatedStorageFileStream("Data.txt", System.IO.FileMode.OpenOrCreate, myIsoStore);
 
                 StreamReader reader = new StreamReader(myIsoStream);
                 string strValue = reader.ReadToEnd();
