@@ -14,7 +14,7 @@ namespace Silverlight
 {
     public static class Host
     {
-        public static readonly Size Size = new Size(800, 600);
+        static readonly Size Size = new Size(800, 600);
 
         // The ChildWindows that are open, the newest last.
         public static List<ChildWindow> Windows { get; } = new List<ChildWindow>();
@@ -40,7 +40,6 @@ namespace Silverlight
                     element.OnLoaded();
                 }
             });
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Application.Current?.OnExit();
             dispatcher.Run();
         }
 

@@ -75,7 +75,6 @@ namespace System.Windows
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
         internal void OnStartup() { Startup?.Invoke(this, new StartupEventArgs()); }
-        internal void OnExit() { Exit?.Invoke(this, EventArgs.Empty); }
 
         // What the plug-in does with an exception that nothing caught: the application may handle it.
         internal static void OnUnhandledException(Exception ex)

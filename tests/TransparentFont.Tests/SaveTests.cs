@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
 using SkiaSharp;
 using Xunit;
 
@@ -78,28 +80,30 @@ namespace TransparentFont.Tests
         {
             StartUnlocked();
             SaveAccount(null);
-            On(() => Click(page.hyperlinkButton2));
-            Until(() => page.StackMessageBox.Visibility == Visibility.Visible);
-            Assert.Equal("Please login first", On(() => page.MessageBoxEx.Text));
-
             var host = new StringWriter();
             Console.SetOut(TextWriter.Synchronized(host));
-            object box = On(() => page.StackMessageBox.Children[0]);
-            On(() => Raise(box, "MouseLeftButtonUp", new MouseButtonEventArgs(new Point(0, 0))));
+            DispatcherTimer timer = Get<DispatcherTimer>("_TimerShowMessage");
+            On(() => timer.Interval = TimeSpan.FromMilliseconds(100));
+            On(() => Click(page.hyperlinkButton2));
+            Until(() => Window<Login>() != null);
+            Assert.Equal("Please login first", On(() => page.MessageBoxEx.Text));
             Assert.Contains("navigate _blank http://www.watermark-gallery.example/social-galleries/index.php/signup", host.ToString());
+
+            On(() => timer.Interval = TimeSpan.FromSeconds(10));
             Login login = Window<Login>();
             On(() => { login.textBox1.Text = "alice"; login.passwordBox1.Password = "wrong"; Click(login.button1); });
             Until(() => Window<Login>() == null);
             Assert.Equal("Login failed", On(() => page.MessageBoxEx.Text));
             Assert.Equal("", Account());
 
+            object box = On(() => page.StackMessageBox.Children[0]);
             On(() => Raise(box, "MouseLeftButtonUp", new MouseButtonEventArgs(new Point(0, 0))));
             login = Window<Login>();
-            Assert.DoesNotContain("navigate", host.ToString().Substring(host.ToString().IndexOf("signup") + 6));
             On(() => { login.textBox1.Text = "alice"; login.passwordBox1.Password = "secret"; Click(login.button1); });
             Until(() => Window<Login>() == null);
             Assert.Equal("Login successfull", On(() => page.MessageBoxEx.Text));
             Assert.Equal("username=alice;password=secret;", Account());
+            Assert.Single(Regex.Matches(host.ToString(), "navigate"));
         }
 
         [Fact]
