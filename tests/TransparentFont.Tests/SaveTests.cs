@@ -55,6 +55,24 @@ namespace TransparentFont.Tests
                 Assert.True(Grey(saved.GetPixel(4, 4)));
                 Assert.True(Grey(saved.GetPixel(630, 470)));
             }
+
+            On(() => page.radioButton3.IsChecked = true);
+            window = SaveWithAccount();
+            Console.SetIn(new StringReader(Output + "\n"));
+            On(() => Click(window.button1));
+            using (SKBitmap saved = Saved())
+            {
+                int marked = 0;
+                for (int y = 140; y < 340; y++)
+                {
+                    for (int x = 220; x < 460; x++)
+                    {
+                        marked += Grey(saved.GetPixel(x, y)) ? 0 : 1;
+                    }
+                }
+                Assert.True(marked > 500);
+                Assert.True(Grey(saved.GetPixel(164, 124)));
+            }
         }
 
         [Fact]
