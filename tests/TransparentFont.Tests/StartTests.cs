@@ -53,8 +53,10 @@ namespace TransparentFont.Tests
         [Fact]
         public void PlainStartAsksForTheLicenceAndStaysLocked()
         {
+            int seen;
+            lock (Gallery.Log) { seen = Gallery.Log.Count; }
             Start();
-            Assert.True(SpinWait.SpinUntil(() => { lock (Gallery.Log) { return Gallery.Log.Any(l => l.Contains("Request finished") && l.Contains("/myoindex.php?pcode=watermark")); } }, 20000));
+            Assert.True(SpinWait.SpinUntil(() => { lock (Gallery.Log) { return Gallery.Log.Skip(seen).Any(l => l.Contains("Request finished") && l.Contains("/myoindex.php?pcode=watermark")); } }, 20000));
             var input = new StringReader(Picture + "\n");
             Console.SetIn(input);
             On(() => Click(page.hyperlinkButton1));
