@@ -153,33 +153,29 @@ namespace System.Windows.Media.Imaging
         {
             Size size = SizeOf(element);
             var rect = SKRect.Create((float)size.Width, (float)size.Height);
+            Brush fill = element is Shape shape ? shape.Fill : null;
+            var source = (fill is ImageBrush brush ? brush.ImageSource : (element as Image)?.Source) as BitmapSource;
             Draw(canvas =>
             {
                 canvas.SetMatrix(transform == null ? SKMatrix.Identity : transform.Matrix);
-                var sampling = new SKSamplingOptions(SKFilterMode.Linear);
-                if (element is Shape && ((Shape)element).Fill is SolidColorBrush)
+                if (fill is SolidColorBrush solid)
                 {
-                    Color c = ((SolidColorBrush)((Shape)element).Fill).Color;
-                    using (var paint = new SKPaint { Color = new SKColor(c.R, c.G, c.B, c.A) })
+                    using (var paint = new SKPaint { Color = ToSKColor(solid.Color) })
                     {
                         canvas.DrawRect(rect, paint);
                     }
                 }
-                BitmapSource source = element is Shape && ((Shape)element).Fill is ImageBrush ? ((ImageBrush)((Shape)element).Fill).ImageSource as BitmapSource
-                    : element is Image ? ((Image)element).Source as BitmapSource : null;
                 if (source != null)
                 {
                     using (SKImage image = source.ToSKImage())
                     {
-                        canvas.DrawImage(image, rect, sampling);
+                        canvas.DrawImage(image, rect, new SKSamplingOptions(SKFilterMode.Linear));
                     }
                 }
-                var text = element as TextBlock;
-                if (text != null && text.Foreground is SolidColorBrush)
+                if (element is TextBlock text && text.Foreground is SolidColorBrush foreground)
                 {
-                    Color c = ((SolidColorBrush)text.Foreground).Color;
                     using (SKFont font = text.Font())
-                    using (var paint = new SKPaint { Color = new SKColor(c.R, c.G, c.B, c.A), IsAntialias = true })
+                    using (var paint = new SKPaint { Color = ToSKColor(foreground.Color), IsAntialias = true })
                     {
                         canvas.DrawText(text.Text, 0, -font.Metrics.Ascent, SKTextAlign.Left, font, paint);
                     }
@@ -187,11 +183,13 @@ namespace System.Windows.Media.Imaging
             });
         }
 
+        static SKColor ToSKColor(Color c) { return new SKColor(c.R, c.G, c.B, c.A); }
+
         // An element without a size of its own takes its image's size.
         static Size SizeOf(UIElement element)
         {
             var fe = (FrameworkElement)element;
-            var source = element is Image ? ((Image)element).Source as BitmapSource : null;
+            var source = (element as Image)?.Source as BitmapSource;
             return new Size(double.IsNaN(fe.Width) && source != null ? source.PixelWidth : fe.ActualWidth,
                 double.IsNaN(fe.Height) && source != null ? source.PixelHeight : fe.ActualHeight);
         }
