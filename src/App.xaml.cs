@@ -59,7 +59,7 @@ namespace TransparentFont
                 }
                 else if (cultureCode.Substring(0, 2) == "hr")
                 {
-                    CultureInfo specificCulture = new CultureInfo("hu-hu");
+                    CultureInfo specificCulture = new CultureInfo("hr-hr");
                     Thread.CurrentThread.CurrentUICulture = specificCulture;
                 }
                 else if (cultureCode.Substring(0, 2) == "ru")

@@ -390,7 +390,7 @@ namespace TransparentFont
             string userName = strUserName;
             string userPassword = strUserPassword;
             string strValue;
-            strValue = string.Format("?username={0}&password={1}", userName, userPassword);
+            strValue = string.Format("?username={0}&password={1}", Uri.EscapeDataString(userName), Uri.EscapeDataString(userPassword));
 
             string url = "http://www.watermark-gallery.example/social-galleries/index.php/login2/" + strValue;
             WebClient client = new WebClient();
@@ -589,7 +589,7 @@ namespace TransparentFont
                 {
                     Stream stream = dialog.OpenFile();
                     JpegEncoder jpgEncoder = new JpegEncoder();
-                    jpgEncoder.Quality = 100;
+                    jpgEncoder.Quality = iJPEGISO;
                     WriteableBitmap writableBitmap = new WriteableBitmap(new Image() { Source = bitmapOriginal }, null);
                     writableBitmap.Invalidate();
                     //优化源码开始
@@ -623,6 +623,15 @@ namespace TransparentFont
                     {
                         sinWH = 0;
                         cosWH = 0;
+                        //slider1的旋转
+                        if (rectMark.RenderTransform is RotateTransform)
+                        {
+                            RotateTransform transform = new RotateTransform();
+                            transform.Angle = ((RotateTransform)rectMark.RenderTransform).Angle;
+                            transform.CenterX = rectMark.Width / 2;
+                            transform.CenterY = rectMark.Height / 2;
+                            transformGroup.Children.Add(transform);
+                        }
                         tt.X = (_iLeft - _iLeftoffset) * _iRealLeftoffset + sinWH;
                         tt.Y = (_iTop - _iTopoffset) * _iRealTopoffset - cosWH;
                     }

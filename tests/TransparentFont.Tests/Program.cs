@@ -19,7 +19,7 @@ using Xunit;
 
 namespace TransparentFont.Tests
 {
-    // The gallery stand-in, started once with the account alice:secret.
+    // The gallery stand-in, started once with the account alice:se&cret, whose '&' the sign-in query must escape.
     public sealed class Gallery : IDisposable
     {
         public static readonly string Store = Path.Combine(Path.GetTempPath(), "gallery-" + Environment.ProcessId);
@@ -32,7 +32,7 @@ namespace TransparentFont.Tests
             string dll = Path.GetFullPath(Path.Combine(bin, "../../../../../stubs/WatermarkGallery/bin", configuration, "net10.0/WatermarkGallery.dll"));
             int port = 20000 + Environment.ProcessId % 20000;
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-            foreach (string arg in new[] { dll, "--urls", "http://127.0.0.1:" + port, "--account", "alice:secret", "--store", Store })
+            foreach (string arg in new[] { dll, "--urls", "http://127.0.0.1:" + port, "--account", "alice:se&cret", "--store", Store })
             {
                 start.ArgumentList.Add(arg);
             }

@@ -17,7 +17,7 @@ namespace TransparentFont.Tests
         // Save with the saved account: FunctionSetWindow, then the save dialog.
         FunctionSetWindow SaveWithAccount()
         {
-            SaveAccount("username=alice;password=secret;");
+            SaveAccount("username=alice;password=se&cret;");
             On(() => Click(page.hyperlinkButton2));
             Until(() => Window<FunctionSetWindow>() != null);
             return Window<FunctionSetWindow>();
@@ -73,16 +73,31 @@ namespace TransparentFont.Tests
                 Assert.True(marked > 500);
                 Assert.True(Grey(saved.GetPixel(164, 124)));
             }
+
+            On(() => page.radioButton1.IsChecked = true);
+            mark = Get<System.Windows.Shapes.Rectangle>("rectMark");
+            On(() => Raise(mark, "MouseLeftButtonUp", new MouseButtonEventArgs(new Point(5, 5))));
+            On(() => page.slider1.Value = 90);
+            window = SaveWithAccount();
+            Console.SetIn(new StringReader(Output + "\n"));
+            On(() => Click(window.button1));
+            using (SKBitmap saved = Saved())
+            {
+                // The 204x41 box, turned a quarter about its centre (262, 140), stands upright.
+                Assert.True(Grey(saved.GetPixel(164, 124)));
+                Assert.False(Grey(saved.GetPixel(262, 50)));
+            }
         }
 
         [Fact]
-        public void CustomSizeKeepsTheAspectRatio()
+        public void SaveOptionsSetTheSizeAndTheQuality()
         {
             StartUnlocked();
             OpenPicture();
             FunctionSetWindow window = SaveWithAccount();
             On(() => window.checkBox1.IsChecked = true);
             On(() => window.textBox3.Text = "320");
+            On(() => window.textBox2.Text = "50");
             Assert.Equal("240", On(() => window.textBox4.Text));
             Console.SetIn(new StringReader(Output + "\n"));
             On(() => Click(window.button1));
@@ -91,6 +106,14 @@ namespace TransparentFont.Tests
                 Assert.Equal(320, saved.Width);
                 Assert.Equal(240, saved.Height);
             }
+            // Quantization tables of quality 100 hold only 1s.
+            byte[] jpeg = File.ReadAllBytes(Output);
+            int table = 2;
+            while (jpeg[table] != 0xFF || jpeg[table + 1] != 0xDB)
+            {
+                table++;
+            }
+            Assert.True(jpeg[table + 5] > 1);
         }
 
         [Fact]
@@ -117,10 +140,10 @@ namespace TransparentFont.Tests
             object box = On(() => page.StackMessageBox.Children[0]);
             On(() => Raise(box, "MouseLeftButtonUp", new MouseButtonEventArgs(new Point(0, 0))));
             login = Window<Login>();
-            On(() => { login.textBox1.Text = "alice"; login.passwordBox1.Password = "secret"; Click(login.button1); });
+            On(() => { login.textBox1.Text = "alice"; login.passwordBox1.Password = "se&cret"; Click(login.button1); });
             Until(() => Window<Login>() == null);
             Assert.Equal("Login successfull", On(() => page.MessageBoxEx.Text));
-            Assert.Equal("username=alice;password=secret;", Account());
+            Assert.Equal("username=alice;password=se&cret;", Account());
             Assert.Single(Regex.Matches(host.ToString(), "navigate"));
         }
 

@@ -25,6 +25,7 @@ namespace TransparentFont.Tests
         [Theory]
         [InlineData("de-AT", "de-DE")]
         [InlineData("zh-HK", "zh-TW")]
+        [InlineData("hr-HR", "hr-HR")]
         [InlineData("sv-SE", "en-US")]
         public void UICultureFollowsTheMachineCulture(string culture, string uiCulture)
         {
