@@ -167,7 +167,7 @@ namespace TransparentFont
                 rectMark.Height = bitmapMarkImage.PixelHeight / _iRealTopoffset;
 
                 //计算放置位置
-                double A = 32;
+                double A = 32 * Math.PI / 180;
                 double sinWH = Math.Abs((rectMark.Width / 2 - Math.Abs(rectMark.Width / 2 * Math.Cos(A))));//高度用cose求错切部分的宽度
                 double cosWH = Math.Abs((rectMark.Height / 2 - Math.Abs(rectMark.Height / 2 * Math.Cos(A)))); //高度的错切部分                
 
@@ -293,6 +293,7 @@ namespace TransparentFont
                 System.IO.Stream stream = fileinfo.File.OpenRead();
                 bitmapOriginal = new BitmapImage();
                 bitmapOriginal.SetSource(stream);
+                stream.Close();
                 _iBitmapWidth = bitmapOriginal.PixelWidth;
                 _iBitmapHeight = bitmapOriginal.PixelHeight;
                 ComputeImageShowSize();
@@ -404,6 +405,7 @@ namespace TransparentFont
             {
                 StreamReader stream = new StreamReader(e.Result);
                 String strValue = stream.ReadToEnd();
+                stream.Close();
                 if (strValue == "success")
                 {
                     SaveSource();
@@ -600,7 +602,7 @@ namespace TransparentFont
                     rectMark.Height = rectMark.Height * _iRealTopoffset;
 
                     //计算放置位置
-                    double A = 32;
+                    double A = 32 * Math.PI / 180;
                     double sinWH = Math.Abs((rectMark.Width / 2 - Math.Abs(rectMark.Width / 2 * Math.Cos(A))));//高度用cose求错切部分的宽度
                     double cosWH = Math.Abs((rectMark.Height / 2 - Math.Abs(rectMark.Height / 2 * Math.Cos(A)))); //高度的错切部分                
 
@@ -742,7 +744,7 @@ namespace TransparentFont
                     _strWaterMark = textBox2.Text;
                     _fontSize = Convert.ToInt32(comboBox1.SelectedItem);
                     _fontStyle = (string)comboBox2.SelectedItem;
-                    CreateWaterMark(WaterMarkType, _strWaterMark, _fontSize, _fontStyle, 100);
+                    CreateWaterMark(WaterMarkType, _strWaterMark, _fontSize, _fontStyle, Convert.ToByte(slider2.Value));
                 }
             }
         }
@@ -901,7 +903,7 @@ namespace TransparentFont
             }
             else
             {
-                strValue = FinalName;
+                strValue = FinalName.ToLower();
             }
             int iLength = strValue.Length;
             string strFinalName = "";
@@ -910,11 +912,11 @@ namespace TransparentFont
                 char char1 = Convert.ToChar(strValue.Substring(i, 1));
                 if (IsCheckNumber(char1))
                 {
-                    strFinalName = strFinalName + FinalName.Substring(i, 1);
+                    strFinalName = strFinalName + strValue.Substring(i, 1);
                 }
                 else if (IsCheckWork(char1))
                 {
-                    strFinalName = strFinalName + FinalName.Substring(i, 1);
+                    strFinalName = strFinalName + strValue.Substring(i, 1);
                 }
                 else
                 {
