@@ -577,7 +577,7 @@ namespace TransparentFont
             {
                 _strFinalFileName = ((FunctionSetWindow)sender).strFinalName;
                 _strFinalFileName = CheckFinalName(_strFinalFileName);
-                int iJPEGISO = ((FunctionSetWindow)sender)._iJPEGQuality;
+                int iJPEGQuality = ((FunctionSetWindow)sender)._iJPEGQuality;
                 int iImageWidth = ((FunctionSetWindow)sender).iWidth;
                 int iImageHeight = ((FunctionSetWindow)sender).iHeight;
                 bool bIsUpload = ((FunctionSetWindow)sender)._bIsUpload;
@@ -591,7 +591,7 @@ namespace TransparentFont
                 {
                     Stream stream = dialog.OpenFile();
                     JpegEncoder jpgEncoder = new JpegEncoder();
-                    jpgEncoder.Quality = iJPEGISO;
+                    jpgEncoder.Quality = iJPEGQuality;
                     WriteableBitmap writableBitmap = new WriteableBitmap(new Image() { Source = bitmapOriginal }, null);
                     writableBitmap.Invalidate();
                     //优化源码开始
@@ -883,7 +883,7 @@ namespace TransparentFont
 
         }
 
-        private bool IsCheckWork(char char1)
+        private bool IsCheckLetter(char char1)
         {
             int iChar = Convert.ToInt32(char1);
             if (iChar >= 97 && iChar <= 122)
@@ -914,7 +914,7 @@ namespace TransparentFont
                 {
                     strFinalName = strFinalName + strValue.Substring(i, 1);
                 }
-                else if (IsCheckWork(char1))
+                else if (IsCheckLetter(char1))
                 {
                     strFinalName = strFinalName + strValue.Substring(i, 1);
                 }
