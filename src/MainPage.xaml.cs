@@ -193,8 +193,8 @@ namespace TransparentFont
             {
                 rectMark.MouseLeftButtonDown += new MouseButtonEventHandler(rectMark_MouseLeftButtonDown);
                 rectMark.MouseMove += new System.Windows.Input.MouseEventHandler(rectMark_MouseMove);
-                rectMark.SetValue(Canvas.LeftProperty, (double)_iMoveLeft);
-                rectMark.SetValue(Canvas.TopProperty, (double)_iMoveTop);
+                rectMark.SetValue(Canvas.LeftProperty, _iMoveLeft);
+                rectMark.SetValue(Canvas.TopProperty, _iMoveTop);
                 _iLeft = _iMoveLeft;
                 _iTop = _iMoveTop;
             }
@@ -388,10 +388,8 @@ namespace TransparentFont
         //硬登录入口
         public void Connect(string strUserName, string strUserPassword)//建立一个异步对象
         {
-            string userName = strUserName;
-            string userPassword = strUserPassword;
             string strValue;
-            strValue = string.Format("?username={0}&password={1}", Uri.EscapeDataString(userName), Uri.EscapeDataString(userPassword));
+            strValue = string.Format("?username={0}&password={1}", Uri.EscapeDataString(strUserName), Uri.EscapeDataString(strUserPassword));
 
             string url = "http://www.watermark-gallery.example/social-galleries/index.php/login2/" + strValue;
             WebClient client = new WebClient();
@@ -511,8 +509,6 @@ namespace TransparentFont
             }
             using (IsolatedStorageFile myIsoStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string[] strFile = myIsoStore.GetFileNames();
-
                 System.IO.IsolatedStorage.IsolatedStorageFileStream myIsoStream = new IsolatedStorageFileStream("Data.txt", System.IO.FileMode.OpenOrCreate, myIsoStore);
 
                 StreamReader reader = new StreamReader(myIsoStream);
