@@ -174,10 +174,10 @@ namespace TransparentFont
                 _iLeft = (_iCanvasWidth / 2 - rectMark.Width / 2 - _iLeftoffset + sinWH) * _iRealLeftoffset;
                 _iTop = (_iCanvasHeight / 2 - rectMark.Height / 2 - _iTopoffset + cosWH) * _iRealTopoffset;
 
-                double d1 = _iCanvasWidth / 2 - rectMark.Width / 2 + sinWH;
-                double d2 = _iCanvasHeight / 2 - rectMark.Height / 2 + cosWH;
+                double marginLeft = _iCanvasWidth / 2 - rectMark.Width / 2 + sinWH;
+                double marginTop = _iCanvasHeight / 2 - rectMark.Height / 2 + cosWH;
 
-                rectMark.Margin = new Thickness(d1, d2, 0, 0);
+                rectMark.Margin = new Thickness(marginLeft, marginTop, 0, 0);
 
                 RotateTransform transform = new RotateTransform();
                 transform.Angle = 32;
@@ -208,13 +208,13 @@ namespace TransparentFont
             if (IsDrop)
             {
                 double x, y;
-                double ii, jj;
+                double moveX, moveY;
                 x = e.GetPosition(this.canvas1).X;
                 y = e.GetPosition(this.canvas1).Y;
-                ii = x - downPosX;
-                jj = y - downPosY;
-                ((FrameworkElement)sender).SetValue(Canvas.LeftProperty, (leftPos + ii));
-                ((FrameworkElement)sender).SetValue(Canvas.TopProperty, (topPos + jj));
+                moveX = x - downPosX;
+                moveY = y - downPosY;
+                ((FrameworkElement)sender).SetValue(Canvas.LeftProperty, (leftPos + moveX));
+                ((FrameworkElement)sender).SetValue(Canvas.TopProperty, (topPos + moveY));
                 if (WaterMarkType != 2)
                 {
                     _iLeft = (double)((Rectangle)sender).GetValue(Canvas.LeftProperty);
@@ -678,8 +678,8 @@ namespace TransparentFont
                     {
                         if (bIsUpload)
                         {
-                            UploadImageWindow uplodImage = new UploadImageWindow(iSeconds, sd, _strFinalFileName, strUserName, strPassword);
-                            uplodImage.Show();
+                            UploadImageWindow uploadImage = new UploadImageWindow(iSeconds, sd, _strFinalFileName, strUserName, strPassword);
+                            uploadImage.Show();
                         }
                     }
                     //完结硬登录可以复制链接处
