@@ -590,8 +590,6 @@ namespace TransparentFont
                     jpgEncoder.Quality = iJPEGQuality;
                     WriteableBitmap writableBitmap = new WriteableBitmap(new Image() { Source = bitmapOriginal }, null);
                     writableBitmap.Invalidate();
-                    //优化源码开始
-                    #region 优化版
                     TransformGroup transformGroup = new TransformGroup();
 
                     rectMark.Width = rectMark.Width * _iRealLeftoffset;
@@ -638,7 +636,6 @@ namespace TransparentFont
                     writableBitmap.Render(rectMark, transformGroup);
 
                     writableBitmap.Invalidate();
-                    #endregion
                     WriteableBitmap writableBitmap1 = null;
                     if (((FunctionSetWindow)sender)._bIsCustomSize)
                     {
