@@ -209,7 +209,3 @@ namespace System.Windows
         internal void OnSizeChanged(Size size) { SizeChanged?.Invoke(this, new SizeChangedEventArgs(size)); }
     }
 }
-
-// Named by App.xaml.cs's usings; nothing in them is used.
-namespace System.Windows.Ink { public class Stroke { } }
-namespace System.Windows.Media.Animation { public class Storyboard { } }
